@@ -1,0 +1,7 @@
+using Bookie.Application.Interfaces;
+
+namespace Bookie.Infrastructure.Services;
+
+public partial class PreMatchReportService : IPreMatchReportService
+{
+}
