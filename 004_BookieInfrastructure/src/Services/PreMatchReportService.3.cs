@@ -1,6 +1,5 @@
 using Bookie.Application.DTOs.Reports;
 using Bookie.Application.Interfaces;
-using Bookie.Domain.Common;
 using Bookie.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
 

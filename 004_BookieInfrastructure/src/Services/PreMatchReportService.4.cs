@@ -93,15 +93,15 @@ public partial class PreMatchReportService : IPreMatchReportService
         // still returned, and any AI prediction not yet assigned stays unset.
         try
         {
-            // Rows are passed to ToDto with the newest PredictedAt first.
+            // Rows are passed to BuildOpenAiPrediction with the newest PredictedAt first.
             var openAi = await _db.MatchPredictionOpenAis
                 .AsNoTracking()
                 .Where(p => p.MatchId == matchId)
                 .OrderByDescending(p => p.PredictedAt)
                 .ToListAsync(ct);
 
-            dto.HomeOpenAiPrediction = ToDto(dto.HomeTeamId, openAi);
-            dto.AwayOpenAiPrediction = ToDto(dto.AwayTeamId, openAi);
+            dto.HomeOpenAiPrediction = BuildOpenAiPrediction(dto.HomeTeamId, openAi);
+            dto.AwayOpenAiPrediction = BuildOpenAiPrediction(dto.AwayTeamId, openAi);
         }
         catch
         {

@@ -244,8 +244,8 @@ public partial class PreMatchReportService : IPreMatchReportService
                 {
                     LogAttack = s.LogAttack,
                     LogDefense = s.LogDefense,
-                    AttackFactor = Round((decimal)Math.Exp(s.LogAttack), 4),
-                    DefenseFactor = Round((decimal)Math.Exp(s.LogDefense), 4),
+                    AttackFactor = Round((decimal)Math.Exp((double)s.LogAttack), 4),
+                    DefenseFactor = Round((decimal)Math.Exp((double)s.LogDefense), 4),
                     MatchesUsed = s.MatchesUsed,
                     TrainedAt = s.TrainedAt
                 };

@@ -1,4 +1,3 @@
-using Bookie.Application.Common;
 using Bookie.Application.DTOs.Reports;
 using Bookie.Application.Interfaces;
 using Bookie.Domain.Entities;
@@ -194,7 +193,7 @@ public partial class PreMatchReportService : IPreMatchReportService
     {
         var filtered = goals
             .Where(x => seasonIds.Contains(x.SeasonId)
-                        && x.ScorerTeamId == teamId
+                        && x.TeamId == teamId
                         && x.MatchId != excludeMatchId
                         && x.KickoffAt < before)
             .ToList();

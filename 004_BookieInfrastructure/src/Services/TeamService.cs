@@ -1,7 +1,6 @@
 using Bookie.Application.DTOs.Common;
 using Bookie.Application.DTOs.Teams;
 using Bookie.Application.Interfaces;
-using Bookie.Application.Validation;
 using Bookie.Domain.Entities;
 using Bookie.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;

@@ -1,0 +1,13 @@
+namespace Bookie.Infrastructure.Auth;
+
+/// <summary>
+/// Token settings, bound from the "Jwt" section. Key signs the tokens (HMAC-SHA256), so it must
+/// be at least 32 bytes long.
+/// </summary>
+public class JwtOptions
+{
+    public string Issuer { get; set; } = "";
+    public string Audience { get; set; } = "";
+    public string Key { get; set; } = "";
+    public int ExpiryMinutes { get; set; } = 60;
+}
