@@ -1,0 +1,73 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Bookie.Infrastructure.Persistence;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Bookie.Api.Tests;
+
+/// <summary>
+/// The API as Program.cs builds it, on the PostgreSQL test database named by BOOKIE_TEST_DB
+/// (default: database bookie_test of the local role bookie), with one test user.
+/// </summary>
+public class ApiFactory : WebApplicationFactory<Program>
+{
+    public const string UserName = "tester";
+    public const string Password = "tester-password";
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("ConnectionStrings:BookieDb",
+            Environment.GetEnvironmentVariable("BOOKIE_TEST_DB")
+            ?? "Host=localhost;Port=5432;Database=bookie_test;Username=bookie;Password=bookie");
+        builder.UseSetting("AuthUsers:Users:0:UserName", UserName);
+        builder.UseSetting("AuthUsers:Users:0:Password", Password);
+    }
+}
+
+[CollectionDefinition("api")]
+public class ApiCollection : ICollectionFixture<ApiFactory>;
+
+/// <summary>
+/// Each test starts on empty tables, with a client that carries a token from the login route.
+/// </summary>
+[Collection("api")]
+public abstract class ApiTest(ApiFactory factory) : IAsyncLifetime
+{
+    protected readonly ApiFactory Factory = factory;
+    protected HttpClient Client = null!;
+
+    public async Task InitializeAsync()
+    {
+        Client = Factory.CreateClient();
+        await WithDbAsync(db =>
+        {
+            var tables = db.Model.GetEntityTypes().Select(e => $"bookie.\"{e.GetTableName()}\"");
+            var truncate = $"TRUNCATE {string.Join(", ", tables)} RESTART IDENTITY CASCADE";
+            return db.Database.ExecuteSqlRawAsync(truncate);
+        });
+        var login = await Client.PostAsJsonAsync("api/auth/login",
+            new { userName = ApiFactory.UserName, password = ApiFactory.Password });
+        var token = (await login.Content.ReadFromJsonAsync<Dictionary<string, string>>())!["token"];
+        Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+    }
+
+    public Task DisposeAsync() => Task.CompletedTask;
+
+    protected async Task WithDbAsync(Func<BookieDbContext, Task> work)
+    {
+        using var scope = Factory.Services.CreateScope();
+        await work(scope.ServiceProvider.GetRequiredService<BookieDbContext>());
+    }
+
+    protected async Task<T> GetAsync<T>(string url)
+    {
+        var response = await Client.GetAsync(url);
+        response.EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<T>())!;
+    }
+}
