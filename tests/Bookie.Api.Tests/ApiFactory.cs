@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Bookie.Infrastructure.Persistence;
@@ -64,10 +65,35 @@ public abstract class ApiTest(ApiFactory factory) : IAsyncLifetime
         await work(scope.ServiceProvider.GetRequiredService<BookieDbContext>());
     }
 
-    protected async Task<T> GetAsync<T>(string url)
+    /// <summary>
+    /// Inserts rows the way the data feed does, straight through BookieDbContext.
+    /// </summary>
+    protected Task SeedAsync(params object[] rows) => WithDbAsync(db =>
     {
-        var response = await Client.GetAsync(url);
-        response.EnsureSuccessStatusCode();
+        db.AddRange(rows);
+        return db.SaveChangesAsync();
+    });
+
+    protected Task<HttpResponseMessage> RequestAsync(HttpMethod method, string url, object? body = null)
+        => Client.SendAsync(new HttpRequestMessage(method, url)
+        {
+            Content = body is null ? null : JsonContent.Create(body),
+        });
+
+    protected async Task<T> SendAsync<T>(HttpMethod method, string url, object? body = null)
+    {
+        var response = await RequestAsync(method, url, body);
+        Assert.True(response.IsSuccessStatusCode,
+            $"{method} {url}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
         return (await response.Content.ReadFromJsonAsync<T>())!;
     }
+
+    protected Task<T> GetAsync<T>(string url) => SendAsync<T>(HttpMethod.Get, url);
+
+    protected Task<T> PostAsync<T>(string url, object body) => SendAsync<T>(HttpMethod.Post, url, body);
+
+    protected Task<T> PutAsync<T>(string url, object body) => SendAsync<T>(HttpMethod.Put, url, body);
+
+    protected async Task<HttpStatusCode> StatusAsync(HttpMethod method, string url, object? body = null)
+        => (await RequestAsync(method, url, body)).StatusCode;
 }
