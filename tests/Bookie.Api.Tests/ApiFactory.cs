@@ -42,7 +42,7 @@ public abstract class ApiTest(ApiFactory factory) : IAsyncLifetime
     protected readonly ApiFactory Factory = factory;
     protected HttpClient Client = null!;
 
-    public async Task InitializeAsync()
+    public virtual async Task InitializeAsync()
     {
         Client = Factory.CreateClient();
         await WithDbAsync(db =>
