@@ -1,9 +1,12 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using Bookie.Application.Interfaces;
 using Bookie.Infrastructure.Persistence;
+using Bookie.Infrastructure.Services;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,6 +23,11 @@ public class ApiFactory : WebApplicationFactory<Program>
     public const string UserName = "tester";
     public const string Password = "tester-password";
 
+    /// <summary>
+    /// Answers PredictionService's requests to the chat-completions API inside the test.
+    /// </summary>
+    public Func<HttpRequestMessage, Task<HttpResponseMessage>> OpenAi { get; set; } = null!;
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("ConnectionStrings:BookieDb",
@@ -27,6 +35,15 @@ public class ApiFactory : WebApplicationFactory<Program>
             ?? "Host=localhost;Port=5432;Database=bookie_test;Username=bookie;Password=bookie");
         builder.UseSetting("AuthUsers:Users:0:UserName", UserName);
         builder.UseSetting("AuthUsers:Users:0:Password", Password);
+        builder.UseSetting("OpenAI:ApiKey", "test-key");
+        builder.ConfigureTestServices(services => services.AddHttpClient<IPredictionService, PredictionService>()
+            .ConfigurePrimaryHttpMessageHandler(() => new OpenAiHandler(this)));
+    }
+
+    private sealed class OpenAiHandler(ApiFactory factory) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+            => factory.OpenAi(request);
     }
 }
 
