@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using System.Text;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -31,8 +30,7 @@ public class AuthService : IAuthService
             Issuer = _jwt.Issuer,
             Audience = _jwt.Audience,
             Expires = DateTime.UtcNow.AddMinutes(_jwt.ExpiryMinutes),
-            SigningCredentials = new SigningCredentials(
-                new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_jwt.Key)), SecurityAlgorithms.HmacSha256),
+            SigningCredentials = new SigningCredentials(_jwt.SigningKey(), SecurityAlgorithms.HmacSha256),
         });
     }
 }

@@ -1,3 +1,6 @@
+using System.Text;
+using Microsoft.IdentityModel.Tokens;
+
 namespace Bookie.Infrastructure.Auth;
 
 /// <summary>
@@ -10,4 +13,9 @@ public class JwtOptions
     public string Audience { get; set; } = "";
     public string Key { get; set; } = "";
     public int ExpiryMinutes { get; set; } = 60;
+
+    /// <summary>
+    /// The key that AuthService signs with and the bearer validation checks against.
+    /// </summary>
+    public SymmetricSecurityKey SigningKey() => new(Encoding.UTF8.GetBytes(Key));
 }
