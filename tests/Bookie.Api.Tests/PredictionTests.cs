@@ -96,6 +96,9 @@ public class PredictionsControllerTests : SeededTest
         Assert.Equal(["2025-08-16", "2025-08-23"], match["home"]!["recent_form"]!.AsArray().Select(f => (string)f!["date"]!));
         Assert.Equal(2, (int)match["away"]!["season_overall"]!["matches_played"]!);
         Assert.Equal(1.5, (double)match["home"]!["season_overall"]!["avg_goals_for"]!);
+        // Chelsea's game without a statistics row has no card count, and the average skips it.
+        Assert.Null(match["away"]!["recent_form"]![1]!["yellow_cards"]);
+        Assert.Equal(3.0, (double)match["away"]!["season_overall"]!["avg_yellow_cards"]!);
     }
 
     [Fact]

@@ -326,8 +326,8 @@ public class PredictionService : IPredictionService
         short? Fouls, short YellowCards, short RedCards, decimal? PossessionPct);
 
     private readonly record struct TeamPerf(DateTime KickoffAt, string Venue, string Opponent, short? GoalsFor,
-        short? GoalsAgainst, short? ShotsOnTarget, short? Corners, short? Fouls, short YellowCards,
-        short RedCards, decimal? PossessionPct, string Result);
+        short? GoalsAgainst, short? ShotsOnTarget, short? Corners, short? Fouls, short? YellowCards,
+        short? RedCards, decimal? PossessionPct, string Result);
         
     private static List<TeamPerf> BuildPerf(int teamId, List<HistMatch> hist,
         Dictionary<(int MatchId, int TeamId), HistStat> statByKey)
@@ -341,9 +341,9 @@ public class PredictionService : IPredictionService
             var isHome = m.HomeTeamId == teamId;
             var gf = isHome ? m.HomeScoreFt : m.AwayScoreFt;
             var ga = isHome ? m.AwayScoreFt : m.HomeScoreFt;
-            // A fixture with no stats row leaves st at its default, so its nullable stats stay
-            // null and Avg skips them.
-            statByKey.TryGetValue((m.MatchId, teamId), out var st);
+            // A fixture with no stats row leaves st at its default, so its stats, cards included,
+            // are null and Avg skips them.
+            var hasStats = statByKey.TryGetValue((m.MatchId, teamId), out var st);
 
             // A result needs both full-time scores. If either is null the match is reported as "?"
             // rather than W, D or L.
@@ -353,7 +353,8 @@ public class PredictionService : IPredictionService
 
             list.Add(new TeamPerf(m.KickoffAt, isHome ? "home" : "away",
                 isHome ? m.AwayTeamName : m.HomeTeamName, gf, ga,
-                st.ShotsOnTarget, st.Corners, st.Fouls, st.YellowCards, st.RedCards, st.PossessionPct,
+                st.ShotsOnTarget, st.Corners, st.Fouls, hasStats ? st.YellowCards : null,
+                hasStats ? st.RedCards : null, st.PossessionPct,
                 result));
         }
 
@@ -362,8 +363,8 @@ public class PredictionService : IPredictionService
 
     /// <summary>
     /// Only the side's own venue split is sent and the other split is null. sample_size_warning
-    /// looks at the whole-season count, not the venue split. Card counts always carry a value,
-    /// while fouls, corners and shots on target are null where the fixture had no stats row.
+    /// looks at the whole-season count, not the venue split. Cards, fouls, corners and shots on
+    /// target are null where the fixture had no stats row.
     /// </summary>
     private static object TeamBlock(string name, string venue, List<TeamPerf> perf)
         => new
@@ -390,9 +391,9 @@ public class PredictionService : IPredictionService
                 sample_size_warning = perf.Count < 5
         };
 
-    // Averages for one scope. Shots on target, corners, fouls and possession come from team stats,
-    // which may be missing for some fixtures, so averages skip rows where the value is null rather
-    // than counting them as 0.
+    // Averages for one scope. Shots on target, corners, fouls, cards and possession come from team
+    // stats, which may be missing for some fixtures, so averages skip rows where the value is null
+    // rather than counting them as 0.
     private static object? Season(List<TeamPerf> perf)
     {
         // An empty scope yields null rather than an object of zeros. This happens for a team with
