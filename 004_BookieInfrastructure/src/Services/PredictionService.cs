@@ -177,10 +177,12 @@ public class PredictionService : IPredictionService
         {
             var h = headers[i];
             // Positional fallback applies only when the reply has exactly as many rows as matches
-            // sent; otherwise a match whose id was not echoed is left out of the result. Example:
-            // headers 7, 12, 9 and reply rows with ids 0, 12, 0, so match 12 is found by id and 7
-            // and 9 take rows 0 and 2 by position.
-            if (!byId.TryGetValue(h.MatchId, out var p) && predictions.Count == headers.Count)
+            // sent, and never takes a row that echoes another sent match's id; otherwise a match
+            // whose id was not echoed is left out of the result. Example: headers 7, 12, 9 and
+            // reply rows with ids 0, 12, 0, so match 12 is found by id and 7 and 9 take rows 0
+            // and 2 by position.
+            if (!byId.TryGetValue(h.MatchId, out var p) && predictions.Count == headers.Count
+                && headers.All(x => x.MatchId != predictions[i].MatchId))
             {
                 p = predictions[i];
             }
