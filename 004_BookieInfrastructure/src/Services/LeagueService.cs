@@ -86,8 +86,9 @@ public class LeagueService : ILeagueService
 
     public async Task<LeagueDto?> UpdateAsync(int id, LeagueUpdateDto dto, CancellationToken ct = default)
     {
-        // The entity is tracked, so SaveChanges writes the assigned fields back.
-        var entity = await _db.Leagues.FirstOrDefaultAsync(x => x.LeagueId == id, ct);
+        // The entity is tracked, so SaveChanges writes the assigned fields back. Its seasons are
+        // loaded so the returned SeasonCount is the real one.
+        var entity = await _db.Leagues.Include(x => x.Seasons).FirstOrDefaultAsync(x => x.LeagueId == id, ct);
         if (entity is null) return null;
         entity.Name = dto.Name; entity.Country = dto.Country; entity.TierLevel = dto.TierLevel;
         entity.CompetitionType = dto.CompetitionType; entity.Source = dto.Source;
