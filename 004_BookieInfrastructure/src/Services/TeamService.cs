@@ -103,16 +103,17 @@ public class TeamService : ITeamService
         if (q.Filter("stadium") is { } stadium)
             query = query.Where(e => e.Stadium != null && EF.Functions.ILike(e.Stadium, $"%{stadium}%"));
 
-        // Any SortBy other than "city", including null, sorts by Name.
+        // Any SortBy other than "city", including null, sorts by Name. Ties are ordered by TeamId,
+        // so paging neither repeats nor skips a team.
         var sortBy = q.SortBy?.ToLowerInvariant();
         query = sortBy switch
         {
             "city" => q.SortDesc
-                ? query.OrderByDescending(x => x.City)
-                : query.OrderBy(x => x.City),
+                ? query.OrderByDescending(x => x.City).ThenBy(x => x.TeamId)
+                : query.OrderBy(x => x.City).ThenBy(x => x.TeamId),
             _ => q.SortDesc
-                ? query.OrderByDescending(x => x.Name)
-                : query.OrderBy(x => x.Name),
+                ? query.OrderByDescending(x => x.Name).ThenBy(x => x.TeamId)
+                : query.OrderBy(x => x.Name).ThenBy(x => x.TeamId),
         };
 
         // Counted before paging so TotalCount covers every filtered row, not just this page.
