@@ -1,7 +1,0 @@
-using Bookie.Application.Interfaces;
-
-namespace Bookie.Infrastructure.Services;
-
-public partial class PreMatchReportService : IPreMatchReportService
-{
-}
