@@ -29,7 +29,7 @@ public class StatsService : IStatsService
     }
 
     // ============================================================
-    // CASE 5 — Player career stats
+    // Player career stats
     // ============================================================
 
     public async Task<PlayerStatsDto?> GetPlayerStatsAsync(int playerId, CancellationToken ct = default)
@@ -143,7 +143,7 @@ public class StatsService : IStatsService
     }
 
     // ============================================================
-    // CASE 8 — Team dashboard & averages
+    // Team dashboard & averages
     // ============================================================
 
     public async Task<TeamStatsDto?> GetTeamStatsAsync(int teamId, CancellationToken ct = default)
