@@ -24,7 +24,7 @@ public partial class PreMatchReportService : IPreMatchReportService
     {
         byKey.TryGetValue((matchId, teamId), out var stat);
         // The short score is widened to int? here, and a missing score stays null.
-        int? goals = goalsFt.HasValue ? goalsFt.Value : null;
+        int? goals = goalsFt;
         if (stat is null && !goals.HasValue) return null;
         var dto = stat is null
             ? new MatchTeamActualDto()
@@ -175,8 +175,8 @@ public partial class PreMatchReportService : IPreMatchReportService
                 KickoffAt = m.KickoffAt,
                 OpponentName = isHome ? m.AwayTeamName : m.HomeTeamName,
                 IsHome = isHome,
-                GoalsFor = (int)us.Value,
-                GoalsAgainst = (int)them.Value,
+                GoalsFor = us.Value,
+                GoalsAgainst = them.Value,
                 Result = result,
             });
         }
@@ -219,10 +219,7 @@ public partial class PreMatchReportService : IPreMatchReportService
 
             // An assist counts only when both the assist player id and the name are present.
             if (g.AssistPlayerId.HasValue && g.AssistName is not null)
-            {
-                var at = Inc(g.AssistName);
-                at.Assists++;
-            }
+                Inc(g.AssistName).Assists++;
         }
 
         // Ties on goals are broken by assists and then by name, so the order is stable before the

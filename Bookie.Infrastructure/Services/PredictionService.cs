@@ -386,9 +386,9 @@ public class PredictionService : IPredictionService
                 goals_against = p.GoalsAgainst,
                 yellow_cards = (int?)p.YellowCards,
                 red_cards = (int?)p.RedCards,
-                fouls = p.Fouls.HasValue ? (int?)p.Fouls.Value : null,
-                corners = p.Corners.HasValue ? (int?)p.Corners.Value : null,
-                shots_on_target = p.ShotsOnTarget.HasValue ? (int?)p.ShotsOnTarget.Value : null
+                fouls = (int?)p.Fouls,
+                corners = (int?)p.Corners,
+                shots_on_target = (int?)p.ShotsOnTarget
             }).ToArray(),
                 sample_size_warning = perf.Count < 5
         };

@@ -274,12 +274,12 @@ public class StatsService : IStatsService
         // With no rows, every average stays at its default, and MatchesPlayed is 0.
         if (acc.Count > 0)
         {
-            avg.Possession = AvgN(acc.Select(x => x.PossessionPct.HasValue ? (double?)x.PossessionPct.Value : null), 1);
-            avg.ShotsTotal = AvgN(acc.Select(x => x.ShotsTotal.HasValue ? (double?)x.ShotsTotal.Value : null), 1);
-            avg.ShotsOnTarget = AvgN(acc.Select(x => x.ShotsOnTarget.HasValue ? (double?)x.ShotsOnTarget.Value : null), 1);
-            avg.Corners = AvgN(acc.Select(x => x.Corners.HasValue ? (double?)x.Corners.Value : null), 1);
-            avg.Fouls = AvgN(acc.Select(x => x.Fouls.HasValue ? (double?)x.Fouls.Value : null), 1);
-            avg.Offsides = AvgN(acc.Select(x => x.Offsides.HasValue ? (double?)x.Offsides.Value : null), 1);
+            avg.Possession = AvgN(acc.Select(x => (double?)x.PossessionPct), 1);
+            avg.ShotsTotal = AvgN(acc.Select(x => (double?)x.ShotsTotal), 1);
+            avg.ShotsOnTarget = AvgN(acc.Select(x => (double?)x.ShotsOnTarget), 1);
+            avg.Corners = AvgN(acc.Select(x => (double?)x.Corners), 1);
+            avg.Fouls = AvgN(acc.Select(x => (double?)x.Fouls), 1);
+            avg.Offsides = AvgN(acc.Select(x => (double?)x.Offsides), 1);
             // Card counts are non-nullable and averaged to two digits, because they are small
             // per-match numbers such as 0.35.
             avg.YellowCards = AvgN(acc.Select(x => (double?)x.YellowCards), 2);
