@@ -211,7 +211,7 @@ public partial class PreMatchReportService : IPreMatchReportService
         var teamStrengths = new Dictionary<(int teamId, int leagueId), TeamStrengthDto>();
         var oddsSummaries = new Dictionary<int, MatchOddsSummaryDto>();
         var extraOdds = new Dictionary<int, List<MatchExtraOddsDto>>();
-        var eventNames = new Dictionary<int, string>();
+        var oddsApiNames = new Dictionary<int, string>();
 
         // One try block covers model params, strengths, odds and aliases. A failure at any step
         // leaves that dictionary and all later ones empty, while earlier ones stay filled.
@@ -323,7 +323,7 @@ public partial class PreMatchReportService : IPreMatchReportService
                 .ToListAsync(ct);
             // If a team has several aliases, the last one read wins.
             foreach (var a in aliasRows)
-                eventNames[a.TeamId] = a.OddsApiName;
+                oddsApiNames[a.TeamId] = a.OddsApiName;
         }
         catch { }
 
@@ -385,8 +385,8 @@ public partial class PreMatchReportService : IPreMatchReportService
             // league is not used.
             match.Home.Strength = teamStrengths.GetValueOrDefault((m.HomeTeamId, m.LeagueId));
             match.Away.Strength = teamStrengths.GetValueOrDefault((m.AwayTeamId, m.LeagueId));
-            match.Home.OddsApiName = eventNames.GetValueOrDefault(m.HomeTeamId);
-            match.Away.OddsApiName = eventNames.GetValueOrDefault(m.AwayTeamId);
+            match.Home.OddsApiName = oddsApiNames.GetValueOrDefault(m.HomeTeamId);
+            match.Away.OddsApiName = oddsApiNames.GetValueOrDefault(m.AwayTeamId);
             match.Odds = oddsSummaries.GetValueOrDefault(m.MatchId);
             // Missing extra odds become an empty list rather than null. Summary odds, predictions
             // and strengths stay null when absent.

@@ -87,9 +87,9 @@ public partial class PreMatchReportService : IPreMatchReportService
             if (mt.HomeScoreFt is null || mt.AwayScoreFt is null) continue;
             // Tallies follow team A, not the home side: B 3-1 A at B's ground gives aGoals 1,
             // bGoals 3 and one TeamBWins.
-            var aIsH = mt.HomeTeamId == teamAId;
-            var aGoals = aIsH ? mt.HomeScoreFt.Value : mt.AwayScoreFt.Value;
-            var bGoals = aIsH ? mt.AwayScoreFt.Value : mt.HomeScoreFt.Value;
+            var aIsHome = mt.HomeTeamId == teamAId;
+            var aGoals = aIsHome ? mt.HomeScoreFt.Value : mt.AwayScoreFt.Value;
+            var bGoals = aIsHome ? mt.AwayScoreFt.Value : mt.HomeScoreFt.Value;
             dto.TeamAGoals += aGoals;
             dto.TeamBGoals += bGoals;
             if (aGoals > bGoals) dto.TeamAWins++;

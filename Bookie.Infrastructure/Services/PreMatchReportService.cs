@@ -202,7 +202,7 @@ public partial class PreMatchReportService : IPreMatchReportService
         // into one entry. A player's goals and assists build up in the same entry.
         var acc = new Dictionary<string, TopScorerDto>();
 
-        TopScorerDto Inc(string key)
+        TopScorerDto ScorerEntry(string key)
         {
             if (!acc.TryGetValue(key, out var e))
             {
@@ -215,11 +215,11 @@ public partial class PreMatchReportService : IPreMatchReportService
 
         foreach (var g in filtered)
         {
-            Inc(g.ScorerName).Goals++;
+            ScorerEntry(g.ScorerName).Goals++;
 
             // An assist counts only when both the assist player id and the name are present.
             if (g.AssistPlayerId.HasValue && g.AssistName is not null)
-                Inc(g.AssistName).Assists++;
+                ScorerEntry(g.AssistName).Assists++;
         }
 
         // Ties on goals are broken by assists and then by name, so the order is stable before the

@@ -147,8 +147,8 @@ public class PredictionService : IPredictionService
             // and the result is empty.
             if (gathered is null) continue;
 
-            headers.Add(gathered.Value.Item1);
-            blocks.Add(gathered.Value.Item2);
+            headers.Add(gathered.Value.Header);
+            blocks.Add(gathered.Value.Block);
         }
 
         if (headers.Count == 0) return new List<MatchPredictionDto>();
@@ -225,7 +225,7 @@ public class PredictionService : IPredictionService
     // Builds one 'match' block to send to the model, mirroring what an analyst would look for:
     // season averages (overall + venue split), recent form and head-to-head. Stats are keyed by
     // (match, team) and each block is built per team.
-    private async Task<(MatchHeader, object)?> GatherMatchAsync(int matchId, CancellationToken ct)
+    private async Task<(MatchHeader Header, object Block)?> GatherMatchAsync(int matchId, CancellationToken ct)
     {
         var m = await _db.Matches.AsNoTracking()
             .Where(x => x.MatchId == matchId)

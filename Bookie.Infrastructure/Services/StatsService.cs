@@ -104,7 +104,7 @@ public class StatsService : IStatsService
         var seasonAcc = new Dictionary<int, PlayerSeasonStatDto>();
         // Seasons are keyed by SeasonId. The name and league are taken from whichever row first
         // creates the entry.
-        PlayerSeasonStatDto Acc(int id, string name, string league)
+        PlayerSeasonStatDto SeasonEntry(int id, string name, string league)
         {
             if (!seasonAcc.TryGetValue(id, out var s))
             {
@@ -113,9 +113,9 @@ public class StatsService : IStatsService
             }
             return s;
         }
-        foreach (var g in goals) Acc(g.SeasonId, g.SeasonName, g.LeagueName).Goals++;
+        foreach (var g in goals) SeasonEntry(g.SeasonId, g.SeasonName, g.LeagueName).Goals++;
         // A season where the player only assisted still gets a row, with Goals at 0.
-        foreach (var a in assists) Acc(a.SeasonId, a.SeasonName, a.LeagueName).Assists++;
+        foreach (var a in assists) SeasonEntry(a.SeasonId, a.SeasonName, a.LeagueName).Assists++;
 
         // Seasons with equal goals plus assists are ordered by name.
         dto.Seasons = seasonAcc.Values
@@ -259,7 +259,7 @@ public class StatsService : IStatsService
             .ToList();
 
         // Averages.
-        var acc = await _db.MatchTeamStats.AsNoTracking()
+        var statRows = await _db.MatchTeamStats.AsNoTracking()
             .Where(s => s.TeamId == teamId && s.Match.Status == "finished")
             .Select(s => new
             {
@@ -270,20 +270,20 @@ public class StatsService : IStatsService
 
         // MatchesPlayed counts stat rows for finished matches. This is a separate source from
         // Played, and a row counts even when every field is null.
-        var avg = new SeasonAveragesDto { MatchesPlayed = acc.Count };
+        var avg = new SeasonAveragesDto { MatchesPlayed = statRows.Count };
         // With no rows, every average stays at its default, and MatchesPlayed is 0.
-        if (acc.Count > 0)
+        if (statRows.Count > 0)
         {
-            avg.Possession = AvgN(acc.Select(x => (double?)x.PossessionPct), 1);
-            avg.ShotsTotal = AvgN(acc.Select(x => (double?)x.ShotsTotal), 1);
-            avg.ShotsOnTarget = AvgN(acc.Select(x => (double?)x.ShotsOnTarget), 1);
-            avg.Corners = AvgN(acc.Select(x => (double?)x.Corners), 1);
-            avg.Fouls = AvgN(acc.Select(x => (double?)x.Fouls), 1);
-            avg.Offsides = AvgN(acc.Select(x => (double?)x.Offsides), 1);
+            avg.Possession = AvgN(statRows.Select(x => (double?)x.PossessionPct), 1);
+            avg.ShotsTotal = AvgN(statRows.Select(x => (double?)x.ShotsTotal), 1);
+            avg.ShotsOnTarget = AvgN(statRows.Select(x => (double?)x.ShotsOnTarget), 1);
+            avg.Corners = AvgN(statRows.Select(x => (double?)x.Corners), 1);
+            avg.Fouls = AvgN(statRows.Select(x => (double?)x.Fouls), 1);
+            avg.Offsides = AvgN(statRows.Select(x => (double?)x.Offsides), 1);
             // Card counts are non-nullable and averaged to two digits, because they are small
             // per-match numbers such as 0.35.
-            avg.YellowCards = AvgN(acc.Select(x => (double?)x.YellowCards), 2);
-            avg.RedCards = AvgN(acc.Select(x => (double?)x.RedCards), 2);
+            avg.YellowCards = AvgN(statRows.Select(x => (double?)x.YellowCards), 2);
+            avg.RedCards = AvgN(statRows.Select(x => (double?)x.RedCards), 2);
         }
         dto.Averages = avg;
 
@@ -295,7 +295,7 @@ public class StatsService : IStatsService
 
         // Scorers are keyed by full name, not by player id.
         var scorerAcc = new Dictionary<string, TopScorerDto>();
-        TopScorerDto SAcc(string name)
+        TopScorerDto ScorerEntry(string name)
         {
             if (!scorerAcc.TryGetValue(name, out var s))
             {
@@ -306,10 +306,10 @@ public class StatsService : IStatsService
         }
         foreach (var g in goalRows)
         {
-            SAcc(g.Scorer).Goals++;
+            ScorerEntry(g.Scorer).Goals++;
             // A player who only assisted gets an entry with Goals at 0, so they sort below every
             // scorer.
-            if (g.Assist != null) SAcc(g.Assist).Assists++;
+            if (g.Assist != null) ScorerEntry(g.Assist).Assists++;
         }
 
         // Ties on goals are broken first by assists and then alphabetically.
