@@ -1,6 +1,5 @@
 using Bookie.Application.DTOs.Dashboard;
 using Bookie.Application.Interfaces;
-using Bookie.Domain.Entities;
 using Bookie.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
 

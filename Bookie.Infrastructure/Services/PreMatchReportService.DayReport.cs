@@ -1,6 +1,5 @@
 using Bookie.Application.DTOs.Reports;
 using Bookie.Application.Interfaces;
-using Bookie.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
 
 namespace Bookie.Infrastructure.Services;
@@ -277,16 +276,16 @@ public partial class PreMatchReportService : IPreMatchReportService
                     AvgHomeOdds = Round(avgH, 3),
                     AvgDrawOdds = Round(avgD, 3),
                     AvgAwayOdds = Round(avgA, 3),
-                    AvgTotalLine = totalLines.Count > 0 ? Round(totalLines.Average(), 2) : (decimal?)null,
+                    AvgTotalLine = totalLines.Count > 0 ? Round(totalLines.Average(), 2) : null,
                     AvgOverOdds = avgOver,
                     AvgUnderOdds = avgUnder,
                     HomeImplied = Round(1m / avgH, 4),
                     DrawImplied = Round(1m / avgD, 4),
                     AwayImplied = Round(1m / avgA, 4),
                     OverImplied = avgOver.HasValue && avgOver.Value > 0
-                        ? Round(1m / avgOver.Value, 4) : (decimal?)null,
+                        ? Round(1m / avgOver.Value, 4) : null,
                     UnderImplied = avgUnder.HasValue && avgUnder.Value > 0
-                        ? Round(1m / avgUnder.Value, 4) : (decimal?)null,
+                        ? Round(1m / avgUnder.Value, 4) : null,
                     TotalsBookmakerCount = Math.Max(totalLines.Count, Math.Max(overOdds.Count, underOdds.Count)),
                     LatestFetchedAt = rows.Max(x => x.FetchedAt)
                 };

@@ -540,7 +540,7 @@ public class PredictionService : IPredictionService
     /// </summary>
     internal static decimal Round2(double v) => (decimal)Math.Round(v, 2);
 
-    private static Bookie.Domain.Entities.MatchPredictionOpenAi Row(int matchId, int teamId,
+    private static MatchPredictionOpenAi Row(int matchId, int teamId,
         TeamPredictionDto team, MatchPredictionDto p, DateTime now)
         => new()
         {

@@ -4,7 +4,6 @@ using Bookie.Application.Interfaces;
 using Bookie.Domain.Entities;
 using Bookie.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
-using System.Linq.Expressions;
 
 namespace Bookie.Infrastructure.Services;
 
