@@ -27,7 +27,7 @@ public static class DependencyInjection
 
         services.Configure<JwtOptions>(configuration.GetSection("Jwt"));
         services.Configure<AuthSeedOptions>(configuration.GetSection("AuthUsers"));
-        services.Configure<OpenAiOptions>(configuration.GetSection("OpenAI"));
+        services.Configure<OpenAiOptions>(configuration.GetSection(OpenAiOptions.SectionName));
 
         // The typed client is registered as transient and gets its HttpClient from the factory;
         // every request through it is cancelled after 90 seconds.
